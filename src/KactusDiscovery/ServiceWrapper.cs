@@ -11,14 +11,12 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
-        private ChannelFactory<T> factory;
-
         /// <summary>
         /// valueA is the server's host name or address, valueB its TCP port.
         /// </summary>
         public ServiceWrapper(string valueA, string valueB)
         {
-            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             KnownArraysBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
