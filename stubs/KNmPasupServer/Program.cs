@@ -21,8 +21,8 @@ namespace KNmPasupServer
 
         public static void Main(string[] args)
         {
-            Start(args[0], args[1], args[2], args[3]);
-            Console.WriteLine("KNmPasupServer listens on net.tcp://" + args[0] + ":" + args[1] + "/IKNmPasupWCF");
+            ServiceHost serviceHost = Start(args[0], args[1], args[2], args[3]);
+            Console.WriteLine("KNmPasupServer listens on " + serviceHost.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
