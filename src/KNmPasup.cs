@@ -58,8 +58,12 @@ namespace KNmPasupBD
 
             var wrapper = new ServiceWrapper<IKNmPasupWCF>(valueA, valueB);
 
-            // Replaces the channel without closing the previous one; only Dispose closes or aborts
-            // a channel.
+            // The previous channel, often faulted after a lost connection, is aborted so channels
+            // do not pile up over the session.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = wrapper.Channel;
         }
 
