@@ -16,7 +16,7 @@ namespace KNmPasupBD
         /// Must be called before any other member, since it creates the service channel they all
         /// use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         #endregion
 
         #region "Custom Methods"

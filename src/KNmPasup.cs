@@ -26,8 +26,8 @@ namespace KNmPasupBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         public KNmPasup()
         {
         }
@@ -39,7 +39,7 @@ namespace KNmPasupBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin turns communication and timeout errors into a result of 0, so a failed
             // reconnect passes this check and surfaces only when the retried call throws.
             if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -51,12 +51,12 @@ namespace KNmPasupBD
         /// Stores both values so InicializaServer can build the same channel again after a lost
         /// connection.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
-            var wrapper = new ServiceWrapper<IKNmPasupWCF>(valueA, valueB);
+            var wrapper = new ServiceWrapper<IKNmPasupWCF>(servidor, puerto);
 
             // The previous channel, often faulted after a lost connection, is aborted so channels
             // do not pile up over the session.

@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Client channel of contract T to the service at net.tcp://{valueA}:{valueB}/{name of T}.
+    /// Client channel of contract T to the service at net.tcp://{servidor}:{puerto}/{name of T}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// valueA is the server's host name or address, valueB its TCP port.
+        /// servidor is the server's host name or address, puerto its TCP port.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
             KnownArraysBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
