@@ -351,9 +351,8 @@ namespace KNmPasupBD
                 g_data_in = p_data_in;
                 // A non-array input throws InvalidCastException, rethrown as a COMException with
                 // only its message, without the type name other methods add.
-                object[] data_in = (object[])p_data_in;
                 object[] data_out;
-                int res = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                int res = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return res;
             }
@@ -476,9 +475,8 @@ namespace KNmPasupBD
         {
             try
             {
-                object[] pArrPrograma_temp = (object[])pArrPrograma;
                 object[] pDataOUT_temp;
-                com.BuscarPathProgramaArreglo(pArrPrograma_temp, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_temp);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_temp);
                 pDataOUT = pDataOUT_temp;
 
             }
@@ -504,9 +502,7 @@ namespace KNmPasupBD
         {
             try
             {
-                object[] pDataIN_ayuda = (object[])pDataIN;
-                int retorno = com.GenerarRMT(pDataIN_ayuda);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (System.ServiceModel.FaultException exc)
@@ -531,8 +527,7 @@ namespace KNmPasupBD
         {
             try
             {
-                object[] pDataIN_temp = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_temp);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (System.ServiceModel.FaultException exc)
@@ -554,16 +549,14 @@ namespace KNmPasupBD
         }
 
         /// <summary>
-        /// Reconnects and retries once on communication errors and timeouts, repeating the cast of
-        /// pDataIN because the variable from the try block is out of scope in the handler.
+        /// Reconnects and retries once on communication errors and timeouts.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             try
             {
-                object[] pDataIN_ayuda = (object[])pDataIN;
                 object[] pDataOUT_temp;
-                int retorno = com.EjecutarSQL(pDataIN_ayuda, out pDataOUT_temp, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out pDataOUT_temp, out pStError);
                 pDataOUT = pDataOUT_temp;
                 return retorno;
 
@@ -575,18 +568,16 @@ namespace KNmPasupBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIN_ayuda = (object[])pDataIN;
                 object[] pDataOUT_temp;
-                int retorno = com.EjecutarSQL(pDataIN_ayuda, out pDataOUT_temp, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out pDataOUT_temp, out pStError);
                 pDataOUT = pDataOUT_temp;
                 return retorno;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataIN_ayuda = (object[])pDataIN;
                 object[] pDataOUT_temp;
-                int retorno = com.EjecutarSQL(pDataIN_ayuda, out pDataOUT_temp, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out pDataOUT_temp, out pStError);
                 pDataOUT = pDataOUT_temp;
                 return retorno;
             }
