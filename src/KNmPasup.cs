@@ -385,20 +385,20 @@ namespace KNmPasupBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] pDataIN_prueba;
+            object[] pDataIN_ayuda;
             if (pDataIN is DBNull)
             {
-                pDataIN_prueba = new object[1];
-                pDataIN_prueba[0] = "";
+                pDataIN_ayuda = new object[1];
+                pDataIN_ayuda[0] = "";
             }
             else
             {
-                pDataIN_prueba = (object[])pDataIN;
+                pDataIN_ayuda = (object[])pDataIN;
             }
             try
             {
                 object[] data_out;
-                int res = com.Generic(pDataIN_prueba, out data_out);
+                int res = com.Generic(pDataIN_ayuda, out data_out);
                 pDataOUT = data_out;
                 return res;
 
