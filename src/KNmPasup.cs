@@ -589,7 +589,7 @@ namespace KNmPasupBD
 
         #endregion
 
-        #region "Disponse"
+        #region "Dispose"
 
         /// <summary>
         /// A faulted channel must be aborted; Close on a faulted WCF channel throws.
